@@ -1,0 +1,11 @@
+namespace HalloweenGame
+{
+    public enum ScreenState
+    {
+        Waiting,
+        TransitionOn,
+        Active,
+        TransitionOff,
+        Hidden
+    };
+}
