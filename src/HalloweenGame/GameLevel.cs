@@ -12,7 +12,7 @@ namespace HalloweenGame
     public class GameLevel
     {
         private const float DEFAULT_GRAVITY = 0.7f;
-        public const float COLLISION_ADJUSTMENT = 0.000001f;
+        public const float COLLISION_ADJUSTMENT = 0.001f;
 
         // Positive value is gravity accelerating downward (this should be the case in nearly all levels)
         // Negative value is gravity accelerating upward
@@ -613,9 +613,9 @@ namespace HalloweenGame
                 if (layer is TileLayer)
                 {
                     spriteBatch.Begin(
-                    SpriteBlendMode.AlphaBlend,
                     SpriteSortMode.Deferred,
-                    SaveStateMode.None,
+                    BlendState.AlphaBlend,
+                    null, null, null, null,
                     camera.Transform); // camera transform places anything that is drawn relative to the camera
 
                     TileLayer tileLayer = layer as TileLayer;

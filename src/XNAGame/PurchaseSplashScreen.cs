@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using HalloweenGame.Extras;
 
 namespace HalloweenGame
 {
@@ -53,7 +52,7 @@ namespace HalloweenGame
         public override void Update(GameTime gameTime)
         {
             InputManager inputManager = NinjaGame.Instance.InputManager;
-            PlayerIndex player = HalloweenGlobals.PlayerIndex;
+            int player = HalloweenGlobals.PlayerIndex;
             if ((NinjaGame.IsPC && (inputManager.IsNewKeyPress(Keys.Enter, player) || inputManager.IsNewKeyPress(Keys.Escape, player))) ||
                 inputManager.IsNewButtonPress(Buttons.Start, player) || inputManager.IsNewButtonPress(Buttons.Back, player))
             {

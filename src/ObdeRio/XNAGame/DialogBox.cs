@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using HalloweenGame.Extras;
 using Utility;
 
 namespace HalloweenGame

@@ -18,6 +18,8 @@ namespace HalloweenGame
 			SoundEffect.MasterVolume = 1.0f;
 
 			Components.Add(new GamerServicesComponent(this));
+			if (System.Array.IndexOf(ProgramArguments, "-safearea") >= 0)
+				Components.Add(new SafeAreaComponent(this));
 			ScreenManager.AddScreen(new PressStartScreen());
 		}
 

@@ -22,7 +22,11 @@ namespace HalloweenGame
 		{
 			get
 			{
+#if XBOX
 				return false;
+#else
+				return true;
+#endif
 			}
 		}
 
@@ -63,6 +67,7 @@ namespace HalloweenGame
 			graphics = new GraphicsDeviceManager(this);
 			graphics.PreferredBackBufferWidth = 1280;
 			graphics.PreferredBackBufferHeight = 720;
+			Content = new ContentPipeline.RawContentManager(Services);
 			Content.RootDirectory = "Content";
 						
 			random = new Random();

@@ -71,8 +71,8 @@ namespace HalloweenGame
 
 			// Create the render targets.
 			var presentParams = ScreenManager.GraphicsDevice.PresentationParameters;
-			currentRenderTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, presentParams.BackBufferWidth, presentParams.BackBufferHeight, 1, presentParams.BackBufferFormat);
-			nextRenderTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, presentParams.BackBufferWidth, presentParams.BackBufferHeight, 1, presentParams.BackBufferFormat);
+			currentRenderTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, presentParams.BackBufferWidth, presentParams.BackBufferHeight, false, presentParams.BackBufferFormat, DepthFormat.None);
+			nextRenderTarget = new RenderTarget2D(ScreenManager.GraphicsDevice, presentParams.BackBufferWidth, presentParams.BackBufferHeight, false, presentParams.BackBufferFormat, DepthFormat.None);
 
 			NinjaGame.Instance.AudioManager.LoadSong("1", "Audio/Music/One-eyed Maestro", NinjaGame.Instance.Content);
 			NinjaGame.Instance.AudioManager.LoadSong("2", "Audio/Music/Not As It Seems", NinjaGame.Instance.Content);
@@ -237,18 +237,18 @@ namespace HalloweenGame
 				// If we have a second level loaded,
 				if (nextLevel != null)
 				{
-					spriteBatch.GraphicsDevice.SetRenderTarget(0, nextRenderTarget);
+					spriteBatch.GraphicsDevice.SetRenderTarget(nextRenderTarget);
 					spriteBatch.GraphicsDevice.Clear(new Color(100, 149, 237, 255));
 
 					nextLevel.Draw(spriteBatch);
 
-					spriteBatch.GraphicsDevice.SetRenderTarget(0, null);
+					spriteBatch.GraphicsDevice.SetRenderTarget(null);
 					
 					
 					currentLevel = nextLevel;
 					nextLevel = null;
 					
-					transitionManager.StartTransition(TRANSITION_DURATION, currentRenderTarget.GetTexture(), nextRenderTarget.GetTexture());
+					transitionManager.StartTransition(TRANSITION_DURATION, currentRenderTarget, nextRenderTarget);
 				}
 
 				spriteBatch.GraphicsDevice.Clear(Color.Black);
@@ -258,16 +258,16 @@ namespace HalloweenGame
 			// Else draw the current level only.
 			else
 			{
-				spriteBatch.GraphicsDevice.SetRenderTarget(0, currentRenderTarget);
+				spriteBatch.GraphicsDevice.SetRenderTarget(currentRenderTarget);
 				spriteBatch.GraphicsDevice.Clear(new Color(100, 149, 237, 255));
 
 				currentLevel.Draw(spriteBatch);
 
-				spriteBatch.GraphicsDevice.SetRenderTarget(0, null);
+				spriteBatch.GraphicsDevice.SetRenderTarget(null);
 				
 				
-				spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
-				spriteBatch.Draw(currentRenderTarget.GetTexture(), Vector2.Zero, Color.White);
+				spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque);
+				spriteBatch.Draw(currentRenderTarget, Vector2.Zero, Color.White);
 				spriteBatch.End();
 			}
 

@@ -1,6 +1,5 @@
 using System;
 using Demina;
-using HalloweenGame.Extras;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;

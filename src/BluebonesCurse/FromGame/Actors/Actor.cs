@@ -105,7 +105,7 @@ namespace HalloweenGame.Actors
 
             if (DrawDimensionsBox)
             {
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, transform);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, transform);
                 spriteBatch.Draw(NinjaGame.Instance.WhiteTexture, this.Position, null,
                     new Color(Color.Red, (byte)64), 0, new Vector2(0.5f, 0.5f), this.Dimensions,
                     SpriteEffects.None, 1.0f);

@@ -181,8 +181,8 @@ namespace HalloweenGame
 
             float ypos = 0;
 
-            batch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred,
-                SaveStateMode.None, Matrix.CreateTranslation(0.0f, -position, 0.0f));
+            batch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend,
+                null, null, null, null, Matrix.CreateTranslation(0.0f, -position, 0.0f));
 
             // Draw title
             DrawStringWithBackColor(batch, titleFont, "Bluebones' Curse", 

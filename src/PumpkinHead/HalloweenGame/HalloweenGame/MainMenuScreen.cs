@@ -147,7 +147,7 @@ namespace HalloweenGame
             if (newGameMessageBox)
             {
                 int? result = SimpleMessageBox.ShowMessageBox(
-                    HalloweenGlobals.PlayerIndex,
+                    (PlayerIndex)HalloweenGlobals.PlayerIndex,
                     "Continue?",
                     "Starting a new game will overwrite your current save game. Do you want to continue?",
                     new List<string> { "Yes", "No" }, 0, MessageBoxIcon.Warning
@@ -169,7 +169,7 @@ namespace HalloweenGame
             }
             else if (cannotPurchaseMessageBox)
             {
-                int? result = SimpleMessageBox.ShowMessageBox(HalloweenGlobals.PlayerIndex,
+                int? result = SimpleMessageBox.ShowMessageBox((PlayerIndex)HalloweenGlobals.PlayerIndex,
                     "Can't Purchase",
                     "Sorry, but the current Xbox Live profile does not have sufficient privileges to purchase the game. Please sign in to another account and try again.",
                     new List<string> { "OK" }, 0, MessageBoxIcon.Alert
@@ -249,9 +249,9 @@ namespace HalloweenGame
             }
             else if (menuEntries[selection] == "Buy Game")
             {
-                if (HalloweenGlobals.PlayerIndex.HasPurchagePrivileges())
+                if (((PlayerIndex)HalloweenGlobals.PlayerIndex).HasPurchagePrivileges())
                 {
-                    Guide.ShowMarketplace(HalloweenGlobals.PlayerIndex);
+                    Guide.ShowMarketplace((PlayerIndex)HalloweenGlobals.PlayerIndex);
                 }
                 else
                 {

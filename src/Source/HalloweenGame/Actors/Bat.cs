@@ -102,7 +102,7 @@ namespace HalloweenGame.Actors
 
             float distangeDelta = FLIGHT_SPEED * deltaSeconds;
 
-            position.X += distangeDelta * ((Direction == HalloweenGame.Direction.Right) ? 1 : -1);
+            position.X += distangeDelta * ((Direction == Direction.Right) ? 1 : -1);
 
             if (position.X < Math.Min(startX, stopX) || position.X > Math.Max(startX, stopX))
             {

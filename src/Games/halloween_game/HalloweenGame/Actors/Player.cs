@@ -239,7 +239,7 @@ namespace HalloweenGame.Actors
         {
             base.Draw(spriteBatch, transform);
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, transform);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, transform);
 
             if (interactActor != null)
             {
@@ -919,12 +919,10 @@ namespace HalloweenGame.Actors
             {
                 if (enabled)
                 {
-                    bool flipped = player.Direction == HalloweenGame.Direction.Left;
+                    bool flipped = player.Direction == Direction.Left;
 
-                    spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, 
+                    spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, RasterizerState.CullNone, null,
                         Matrix.CreateScale(player.scale.X * (flipped ? -1 : 1), player.scale.Y, 1.0f) * Matrix.CreateTranslation(position.X, position.Y, 0.0f) * transform);
-
-                    spriteBatch.GraphicsDevice.RenderState.CullMode = CullMode.None;
 
                     for (int partNum = 0; partNum < 14; partNum++)
                     {
@@ -956,7 +954,7 @@ namespace HalloweenGame.Actors
             {
                 enabled = true;
                 Vector2 offset = player.DrawOffset;
-                if (player.Direction != HalloweenGame.Direction.Right)
+                if (player.Direction != Direction.Right)
                 {
                     offset.X *= -1;
                 }

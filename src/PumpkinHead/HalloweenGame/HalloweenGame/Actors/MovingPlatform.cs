@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using TiledLib;
-using TiledLib.Layers;
 
 namespace HalloweenGame.Actors
 {
@@ -266,7 +265,7 @@ namespace HalloweenGame.Actors
 		public override void Draw(SpriteBatch spriteBatch, Matrix transform)
         {
             Vector2 offset = new Vector2( -(sections-2)/2.0f * 40 - mpLeft.Width, -mpLeft.Height / 2);
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend,SpriteSortMode.Deferred, SaveStateMode.None, transform);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, transform);
             spriteBatch.Draw(mpLeft, position + offset, Color.White);
             offset.X += mpLeft.Width;
             for (int i = 0; i < sections-2; i++)
