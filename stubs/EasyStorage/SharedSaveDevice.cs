@@ -42,7 +42,9 @@ namespace EasyStorage
 
         public void Delete(string containerName, string fileName)
         {
-            File.Delete(GetPath(containerName, fileName));
+            string path = GetPath(containerName, fileName);
+            if (File.Exists(path))
+                File.Delete(path);
         }
     }
 }

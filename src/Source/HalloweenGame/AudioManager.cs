@@ -64,7 +64,8 @@ namespace HalloweenGame
 				if (MediaPlayer.State == MediaState.Playing && MediaPlayer.Volume > 0)
 				{
 					MediaPlayer.Volume = Math.Max(0, MediaPlayer.Volume - fadeStep);
-					return;
+					if (MediaPlayer.Volume > 0)
+						return;
 				}
 
 				MediaPlayer.Stop();
