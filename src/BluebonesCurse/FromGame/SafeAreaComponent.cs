@@ -38,7 +38,7 @@ namespace HalloweenGame
 
         public override void Draw(GameTime gameTime)
         {
-            spriteBatch.Begin();
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             spriteBatch.Draw(texture, new Rectangle(0, 0, width, dy), notActionSafeColor);
             spriteBatch.Draw(texture, new Rectangle(0, height - dy, width, dy), notActionSafeColor);
             spriteBatch.Draw(texture, new Rectangle(0, dy, dx, height - 2 * dy), notActionSafeColor);
