@@ -56,7 +56,7 @@ namespace Demina
         {
             Animation next;
             if (!animations.TryGetValue(name, out next))
-                return;
+                return; // the Player enters its first state before it adds its animations
             blendFrom = new BoneTransformation[next.BoneNames.Length];
             for (int i = 0; i < blendFrom.Length; i++)
             {
