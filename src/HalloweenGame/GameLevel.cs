@@ -359,7 +359,7 @@ namespace HalloweenGame
                             adjustedVelocity.X = x * Map.TileWidth - (position.X + dimensions.X / 2.0f);
                             // Actor collides with tile at x,y
                             hitEdge |= Direction.Right;
-                            y = tileMax.Y + 1; // Break out of this nested loop
+                            x = tileMax.X + 1; // Break out of this nested loop
                             break;
                         }
                     }
@@ -382,7 +382,7 @@ namespace HalloweenGame
                             adjustedVelocity.X = (x + 1) * Map.TileWidth - (position.X - dimensions.X / 2.0f);
                             // Actor collides with tile at x,y
                             hitEdge |= Direction.Left;
-                            y = tileMax.Y + 1; // Break out of this nested loop
+                            x = tileMin.X - 1; // Break out of this nested loop
                             break;
                         }
                     }
