@@ -58,11 +58,32 @@ namespace BluebonesCurse.Tests
         }
 
         [Fact]
-        public void TheFullGameHoldsEveryPumpkin()
+        public void TheFullGameHoldsEveryPumpkinInLevelsThatEndThroughADoor()
         {
+            // PlayScreen counts a level's pumpkins only when the level is left through its door
             int pumpkins = new[] { "level_01", "level_05", "level_10" }
-                .Sum(name => ActorsOf<Pumpkin>(Run(() => new GameLevel(name, TestGame.Instance.Content))).Count());
+                .Select(name => Run(() => new GameLevel(name, TestGame.Instance.Content)))
+                .Where(level => level.NextLevel != null).Sum(level => ActorsOf<Pumpkin>(level).Count());
             Assert.Equal(HalloweenGlobals.PUMPKINS_POSSIBLE, pumpkins);
+        }
+
+        [Fact]
+        public void TheTrialsLiftStartsAtItsTriggerAndItsSpiderIsAJumpAway()
+        {
+            var level = Run(() => new GameLevel("trial_level_01", TestGame.Instance.Content));
+            var lift = ActorsOf<MovingPlatform>(level).Single(p => p.Name == "lift");
+            var spider = ActorsOf<Spider>(level).Single();
+
+            StepUntil(level, () => level.Player.Position.X > 700, 3, Keys.Right);
+            Step(level, 0.2f, Keys.Right, Keys.Z); // onto block A
+            Assert.True(StepUntil(level, () => lift.MoveThisFrame.X > 0, 3, Keys.Right));
+            var touching = (level.Player.Dimensions + spider.Dimensions) / 2;
+
+            Assert.True(StepUntil(level, () => Field(level.Player, "currentState") as string == "dead", 1, Keys.Right, Keys.Z));
+            // on the spider, which has crawled a step on since
+            var apart = level.Player.Position - spider.Position;
+            Assert.InRange(System.Math.Abs(apart.X), 0, touching.X + 5);
+            Assert.InRange(System.Math.Abs(apart.Y), 0, touching.Y);
         }
 
         [Fact]
@@ -124,6 +145,14 @@ namespace BluebonesCurse.Tests
             Step(level, 2, Keys.Right);
             Assert.Equal(360 - 12.5f, level.Player.Position.X, 2);
             Assert.Equal(582.5f, level.Player.Position.Y);
+
+            // A step past two blocked columns in a row stops at the face of the nearer one
+            var columns = Level("columns", Room(10).Select(r => r.Substring(0, 4) + "##" + r.Substring(6)).ToArray(), PlayerObject);
+            Vector2 adjusted;
+            Assert.Equal(Direction.Right, columns.FindCollision(new Vector2(80, 300), new Vector2(25, 100), new Vector2(200, 0), out adjusted));
+            Assert.Equal(160 - 92.5f, adjusted.X, 3);
+            Assert.Equal(Direction.Left, columns.FindCollision(new Vector2(320, 300), new Vector2(25, 100), new Vector2(-200, 0), out adjusted));
+            Assert.Equal(240 - 307.5f, adjusted.X, 3);
         }
 
         [Fact]
