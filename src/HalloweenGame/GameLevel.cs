@@ -238,7 +238,7 @@ namespace HalloweenGame
                                 bool found = false;
                                 if (mapObject.Properties["Drop"].RawValue == "Up")
                                 {
-                                    for (ty = (int)leftTop.Y - 1; ty > 0; ty--)
+                                    for (ty = (int)leftTop.Y - 1; ty >= 0; ty--)
                                     {
                                         for (tx = (int)leftTop.X; tx <= (int)rightBottom.X; tx++)
                                         {

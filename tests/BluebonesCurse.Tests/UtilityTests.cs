@@ -42,6 +42,7 @@ namespace BluebonesCurse.Tests
             Assert.Equal(0.5f, transition.Position);
             transition.Update(1.5f);
             Assert.Equal(0.0f, transition.Position);
+            Assert.Equal(0.5f, Interpolators.SmoothStep(10, 20, 0.5f)); // its easing, a 0..1 factor as each interpolator gives
         }
 
         [Fact]

@@ -135,6 +135,8 @@ namespace HalloweenGame.Actors
             {
                 attachedPlatform.Update(deltaSeconds);
                 position += attachedPlatform.MoveThisFrame;
+                maxLeft += attachedPlatform.MoveThisFrame.X;
+                maxRight += attachedPlatform.MoveThisFrame.X;
             }
             // SHOULD WE BE POUSING, OR WALKING
             if (pauseTime > 0)

@@ -83,6 +83,12 @@ namespace HalloweenGame
 			previousTrialMode = Guide.IsTrialMode;
 		}
 
+		public override void UnloadContent()
+		{
+			currentRenderTarget.Dispose();
+			nextRenderTarget.Dispose();
+		}
+
 		public override void Update(GameTime gameTime)
 		{
 			if (!HasFocus)

@@ -33,7 +33,6 @@ namespace Utility
             this.elapsed += (float)gameTime.ElapsedGameTime.TotalSeconds;
             if (this.elapsed >= this.tickLength)
             {
-                this.tick(this);
                 if (this.repeats)
                 {
                     this.elapsed -= this.tickLength;
@@ -42,6 +41,7 @@ namespace Utility
                 {
                     this.IsActive = false;
                 }
+                this.tick(this);
             }
         }
     }

@@ -84,7 +84,7 @@ namespace Utility
         /// </summary>
         private static float SmoothStepInterpolation(float start, float stop, float progress)
         {
-            return MathHelper.SmoothStep(start, stop, progress);
+            return MathHelper.SmoothStep(0, 1, progress);
         }
         #endregion
     }

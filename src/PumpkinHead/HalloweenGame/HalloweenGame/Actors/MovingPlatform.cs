@@ -59,7 +59,7 @@ namespace HalloweenGame.Actors
                 {
                     throw new Exception("MovingPlatform start object dimensions do not match start dimensions");
                 }
-                startPosition = new Vector2(startObject.Bounds.Center.X, startObject.Bounds.Center.Y);
+                position = startPosition = new Vector2(startObject.Bounds.Center.X, startObject.Bounds.Center.Y);
             }
 			if (properties["Stop"] != null)
 			{
@@ -68,13 +68,13 @@ namespace HalloweenGame.Actors
 				{
 					throw new Exception("MovingPlatform stop object dimensions do not match start dimensions");
 				}
-				if (stopObject.Bounds.Center.X == startBounds.Center.X && stopObject.Bounds.Center.Y == startBounds.Center.Y)
+				if (stopObject.Bounds.Center.X == startPosition.X && stopObject.Bounds.Center.Y == startPosition.Y)
 				{
 					throw new Exception("MovingPlatform start and stop positions cannot be the same");
 				}
-				else if (stopObject.Bounds.Center.X == startBounds.Center.X)
+				else if (stopObject.Bounds.Center.X == startPosition.X)
 				{
-					if (stopObject.Bounds.Center.Y < startBounds.Center.Y)
+					if (stopObject.Bounds.Center.Y < startPosition.Y)
 					{
 						stopPosition = startPosition;
 						startPosition = new Vector2(stopObject.Bounds.Center.X, stopObject.Bounds.Center.Y);
@@ -87,9 +87,9 @@ namespace HalloweenGame.Actors
 						movingDirection = Direction.Down;
 					}
 				}
-				else if (stopObject.Bounds.Center.Y == startBounds.Center.Y)
+				else if (stopObject.Bounds.Center.Y == startPosition.Y)
 				{
-					if (stopObject.Bounds.Center.X < startBounds.Center.X)
+					if (stopObject.Bounds.Center.X < startPosition.X)
 					{
 						stopPosition = startPosition;
 						startPosition = new Vector2(stopObject.Bounds.Center.X, stopObject.Bounds.Center.Y);
