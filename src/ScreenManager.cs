@@ -55,7 +55,7 @@ namespace HalloweenGame
 			bool screenTransitioningOff = false;
 
 			// Loop as long as there are screens waiting to be updated.
-			bool otherScreenHasFocus = Game.IsActive;
+			bool screenHasFocus = Game.IsActive;
 			bool coveredByOtherScreen = false;
 			while (screensToUpdate.Count > 0)
 			{
@@ -70,7 +70,7 @@ namespace HalloweenGame
 					{
 						waitingScreen = screen;
 						coveredByOtherScreen = true;
-						otherScreenHasFocus = false;
+						screenHasFocus = false;
 					}
 					continue;
 				}
@@ -79,12 +79,12 @@ namespace HalloweenGame
 				if (screen.ScreenState == ScreenState.Hidden && waitingScreen != null)
 					continue;
 
-				screen.Update(gameTime, otherScreenHasFocus, coveredByOtherScreen);
+				screen.Update(gameTime, screenHasFocus, coveredByOtherScreen);
 
 				if (screen.ScreenState == ScreenState.TransitionOn ||
 					screen.ScreenState == ScreenState.Active)
 				{
-					otherScreenHasFocus = false;
+					screenHasFocus = false;
 
 					// If this is an active non-popup, inform any subsequent
 					// screens that they are covered by it.
