@@ -118,8 +118,8 @@ namespace HalloweenGame.Actors
 
             float y = actor1.Position.Y - actor2.Position.Y;
             float x = actor1.Position.X - actor2.Position.X;
-            float penetrationX = (actor1.Dimensions.Y / 2) + (actor2.Dimensions.Y / 2) - Math.Abs(y);
-            float penetrationY = (actor1.Dimensions.X / 2) + (actor2.Dimensions.X / 2) - Math.Abs(x);
+            float penetrationY = (actor1.Dimensions.Y / 2) + (actor2.Dimensions.Y / 2) - Math.Abs(y);
+            float penetrationX = (actor1.Dimensions.X / 2) + (actor2.Dimensions.X / 2) - Math.Abs(x);
 
             if (penetrationX <= 0.0f || penetrationY <= 0.0f)
             {
@@ -129,21 +129,21 @@ namespace HalloweenGame.Actors
 
             // Determine which axis is the least penetrating
             // A zero sign defaults to positive so the push always has a direction
-            float x_sign = Math.Sign(x);
-            if (x_sign == 0.0f)
-                x_sign = 1.0f;
+            float xSign = Math.Sign(x);
+            if (xSign == 0.0f)
+                xSign = 1.0f;
 
-            float y_sign = Math.Sign(y);
-            if (y_sign == 0.0f)
-                y_sign = 1.0f;
+            float ySign = Math.Sign(y);
+            if (ySign == 0.0f)
+                ySign = 1.0f;
 
-            if (penetrationX <= penetrationY)
+            if (penetrationY <= penetrationX)
             {
-                pushVector = Vector2.UnitY * y_sign * penetrationX;
+                pushVector = Vector2.UnitY * ySign * penetrationY;
             }
             else
             {
-                pushVector = Vector2.UnitX * x_sign * penetrationY;
+                pushVector = Vector2.UnitX * xSign * penetrationX;
             }
 
             return true;
