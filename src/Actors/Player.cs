@@ -78,13 +78,13 @@ namespace HalloweenGame.Actors
             this.position = position;
             this.gameLevel = gameLevel;
 
-            const double spriteScale = 0.05;
+            const float spriteScale = 0.05f;
 
-            scale = new Vector2((float)spriteScale);
-            dimensions = new Vector2(500.0f, 2300.0f) * (float)spriteScale;
-            DrawOffset = new Vector2(-200.0f, -50.0f) * (float)spriteScale;
+            scale = new Vector2(spriteScale);
+            dimensions = new Vector2(500.0f, 2300.0f) * spriteScale;
+            DrawOffset = new Vector2(-200.0f, -50.0f) * spriteScale;
 
-            interactOffset *= (float)spriteScale;
+            interactOffset *= spriteScale;
 
             // Setup the player's states (FSM).
             AddState("idle", new IdleState(this));
@@ -245,7 +245,7 @@ namespace HalloweenGame.Actors
             {
                 spriteBatch.Draw(bButtonTexture, position + interactOffset, null,
                     Color.White, 0.0f, 
-                    new Vector2((float)(bButtonTexture.Width / 2), (float)(bButtonTexture.Height / 2)),
+                    new Vector2(bButtonTexture.Width / 2, bButtonTexture.Height / 2),
                     interactScale, SpriteEffects.None, 0.0f);
             }
 
@@ -311,10 +311,10 @@ namespace HalloweenGame.Actors
             }
 
             // Resolve level collisions.
-            Vector2 level_resolution;
-            var direction = gameLevel.FindCollision(position, dimensions, finalPosition, out level_resolution);
+            Vector2 levelResolution;
+            var direction = gameLevel.FindCollision(position, dimensions, finalPosition, out levelResolution);
 
-            position += level_resolution;
+            position += levelResolution;
 
             // Setup flags.
             onGround = onCeiling = onLeftWall = onRightWall = false;
@@ -341,7 +341,7 @@ namespace HalloweenGame.Actors
                 velocity.Y = 0.0f;
 
             // Handle collisions with actors in the game level.
-            MovingPlatform slided = null;
+            MovingPlatform standingOn = null;
             foreach (var actor in gameLevel.Actors)
             {
                 // Check if we collided with something.
@@ -351,8 +351,8 @@ namespace HalloweenGame.Actors
                     if (actor is MovingPlatform)
                     {
                         // Resolve.
-                        Vector2 sub2;
-                        if (gameLevel.FindCollision(position, dimensions, resolution, out sub2) == Direction.None)
+                        Vector2 adjustedResolution;
+                        if (gameLevel.FindCollision(position, dimensions, resolution, out adjustedResolution) == Direction.None)
                         {
                             position += resolution;
 
@@ -375,7 +375,7 @@ namespace HalloweenGame.Actors
                                     platform = actor as MovingPlatform;
                                 }
 
-                                slided = platform;
+                                standingOn = platform;
                             }
                             else if (resolution.Y > 0.0f && velocity.Y < 0.0f)
                             {
@@ -457,7 +457,7 @@ namespace HalloweenGame.Actors
                 }
             }
 
-            if (!onGround || slided == null)
+            if (!onGround || standingOn == null)
             {
                 platform = null;
             }
@@ -928,7 +928,7 @@ namespace HalloweenGame.Actors
                     {
                         spriteBatch.Draw(parts[partNum].Texture, parts[partNum].Position, null,
                             Color.White, parts[partNum].Rotation,
-                            new Vector2((float)(parts[partNum].Texture.Width / 2), (float)(parts[partNum].Texture.Height / 2)),
+                            new Vector2(parts[partNum].Texture.Width / 2, parts[partNum].Texture.Height / 2),
                             1.0f, SpriteEffects.None, 0.0f);
                     }
 
