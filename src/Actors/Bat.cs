@@ -100,9 +100,9 @@ namespace HalloweenGame.Actors
                 return;
             }
 
-            float distangeDelta = FLIGHT_SPEED * deltaSeconds;
+            float distanceDelta = FLIGHT_SPEED * deltaSeconds;
 
-            position.X += distangeDelta * ((Direction == Direction.Right) ? 1 : -1);
+            position.X += distanceDelta * ((Direction == Direction.Right) ? 1 : -1);
 
             if (position.X < Math.Min(startX, stopX) || position.X > Math.Max(startX, stopX))
             {

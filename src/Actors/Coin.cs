@@ -18,11 +18,11 @@ namespace HalloweenGame.Actors
 			this.position = position;
 			this.gameLevel = gameLevel;
 
-			var COINSCALE = 0.5f;
+			var coinScale = 0.5f;
 
-			scale = new Vector2(COINSCALE);
+			scale = new Vector2(coinScale);
 
-			dimensions = new Vector2(140, 140) * COINSCALE;
+			dimensions = new Vector2(140, 140) * coinScale;
 
 			Enabled = true;
 

@@ -138,7 +138,7 @@ namespace HalloweenGame.Actors
                 maxLeft += attachedPlatform.MoveThisFrame.X;
                 maxRight += attachedPlatform.MoveThisFrame.X;
             }
-            // SHOULD WE BE POUSING, OR WALKING
+            // SHOULD WE BE PAUSING, OR WALKING
             if (pauseTime > 0)
             {
                 pauseTime -= deltaSeconds;
