@@ -41,7 +41,7 @@ namespace HalloweenGame
         private MapObjectLayer actionLayer;
         public MapObjectLayer ActionLayer { get { return actionLayer; } }
 
-        // The checkpoint the player last CheckpointLoaded in
+        // The checkpoint the player last spawned at
         public string CurrentCheckpoint { get; protected set; }
         // Current level name
         public string CurrentLevel { get; protected set; }
@@ -161,59 +161,48 @@ namespace HalloweenGame
                         }
                         else if (mapObject.Type == "Spider")
                         {
-                            Spider spider = new Spider(position, mapObject.Properties, this, contentManager);
-                            actor = spider;
+                            actor = new Spider(position, mapObject.Properties, this, contentManager);
                         }
                         else if (mapObject.Type == "Bat")
                         {
-                            Bat bat = new Bat(position, mapObject.Properties, this, contentManager);
-                            actor = bat;
+                            actor = new Bat(position, mapObject.Properties, this, contentManager);
                         }
 
                         else if (mapObject.Type == "MovingPlatform")
                         {
-                            MovingPlatform plat = new MovingPlatform(mapObject.Bounds, mapObject.Properties, this, contentManager);
-                            actor = plat;
+                            actor = new MovingPlatform(mapObject.Bounds, mapObject.Properties, this, contentManager);
                         }
                         else if (mapObject.Type == "Switch")
                         {
-                            Switch s = new Switch(position, mapObject.Properties, this, contentManager);
-                            actor = s;
+                            actor = new Switch(position, mapObject.Properties, this, contentManager);
                         }
                         else if (mapObject.Type == "Door")
                         {
-                            Door d = new Door(position, mapObject.Properties, this, contentManager);
-                            actor = d;
+                            actor = new Door(position, mapObject.Properties, this, contentManager);
                         }
                         else if (mapObject.Type == "FlameWall")
                         {
-                            FlameWall fwalls = new FlameWall(mapObject.Bounds, mapObject.Properties, this, contentManager);
-                            actor = fwalls;
+                            actor = new FlameWall(mapObject.Bounds, mapObject.Properties, this, contentManager);
                         }
                         else if (mapObject.Type == "Spikes")
                         {
-                            Spikes spikes = new Spikes(mapObject.Bounds, mapObject.Properties, this, contentManager);
-                            actor = spikes;
+                            actor = new Spikes(mapObject.Bounds, mapObject.Properties, this, contentManager);
                         }
                         else if (mapObject.Type == "Pumpkin")
                         {
-                            Pumpkin p = new Pumpkin(position, mapObject.Properties, this, contentManager);
-                            actor = p;
+                            actor = new Pumpkin(position, mapObject.Properties, this, contentManager);
                         }
                         else if (mapObject.Type == "Coin")
                         {
-                            Coin coin = new Coin(position, mapObject.Properties, this, contentManager);
-                            actor = coin;
+                            actor = new Coin(position, mapObject.Properties, this, contentManager);
                         }
                         else if (mapObject.Type == "TriggerRegion")
                         {
-                            TriggerRegion tr = new TriggerRegion(mapObject.Bounds, mapObject.Properties, this, contentManager);
-                            actor = tr;
+                            actor = new TriggerRegion(mapObject.Bounds, mapObject.Properties, this, contentManager);
                         }
                         else if (mapObject.Type == "BatRegion")
                         {
-                            BatRegion br = new BatRegion(mapObject.Bounds, mapObject.Properties, this, contentManager);
-                            actor = br;  
+                            actor = new BatRegion(mapObject.Bounds, mapObject.Properties, this, contentManager);
                         }
 
                         if (actor != null)
