@@ -44,11 +44,11 @@ namespace HalloweenGame
             // Configure the save device and see if we have a game save available
             if (!Guide.IsTrialMode && HalloweenGlobals.SaveDevice.HasValidStorageDevice)
             {                
-                if (HalloweenGlobals.SaveDevice.FileExists("BluebonesCurse", "BluebonesCurse.savegame"))
+                if (HalloweenGlobals.SaveDevice.FileExists(HalloweenGlobals.SAVE_CONTAINER_NAME, HalloweenGlobals.SAVE_FILE_NAME))
                 {
-                    HalloweenGlobals.SaveDevice.Load("BluebonesCurse", "BluebonesCurse.savegame", LoadGame);
+                    HalloweenGlobals.SaveDevice.Load(HalloweenGlobals.SAVE_CONTAINER_NAME, HalloweenGlobals.SAVE_FILE_NAME, LoadGame);
                 }
-                if (HalloweenGlobals.SaveDevice.FileExists("BluebonesCurse", "BluebonesCurse.complete"))
+                if (HalloweenGlobals.SaveDevice.FileExists(HalloweenGlobals.SAVE_CONTAINER_NAME, HalloweenGlobals.COMPLETION_FILE_NAME))
                 {
                     HalloweenGlobals.PumpkinHeadMode = true;
                 }
@@ -98,8 +98,8 @@ namespace HalloweenGame
             using (StreamReader sr = new StreamReader(stream))
             {
                 var line = sr.ReadLine();
-                var slotUsed = int.Parse(line, NumberFormatInfo.InvariantInfo);
-                switch (slotUsed)
+                var version = int.Parse(line, NumberFormatInfo.InvariantInfo);
+                switch (version)
                 {
                     case (1):
                         line = sr.ReadLine();
