@@ -46,11 +46,10 @@ namespace HalloweenGame
         /// <returns></returns>
         public static Color NextColor(this Random random, Color minimum, Color maximum)
         {
-            Color ret = new Color((byte)MathHelper.Lerp(minimum.R, maximum.R, NextFloat(random)),
+            return new Color((byte)MathHelper.Lerp(minimum.R, maximum.R, NextFloat(random)),
                 (byte)MathHelper.Lerp(minimum.G, maximum.G, NextFloat(random)),
                 (byte)MathHelper.Lerp(minimum.B, maximum.B, NextFloat(random)),
                 (byte)MathHelper.Lerp(minimum.A, maximum.A, NextFloat(random)));
-            return ret;
         }
 
         /// <summary>

@@ -123,8 +123,7 @@ namespace HalloweenGame
 			int playerIndex = HalloweenGlobals.PlayerIndex;
 			if (!disableInput)
 			{
-				GamePadState gp = input.PreviousGamePadStates[playerIndex];
-				if (gp.IsConnected == true && input.CurrentGamePadStates[playerIndex].IsConnected == false ||
+				if (input.PreviousGamePadStates[playerIndex].IsConnected && !input.CurrentGamePadStates[playerIndex].IsConnected ||
 					(input.IsNewButtonPress(Buttons.Start, playerIndex) || (HalloweenGame.IsPC && input.IsNewKeyPress(Keys.Enter))))
 				{
 					ScreenManager.AddScreen(new PauseScreen(this));
